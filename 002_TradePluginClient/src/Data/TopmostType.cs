@@ -1,0 +1,9 @@
+namespace TradePlugin.Client.Data
+{
+    public enum TopmostType
+    {
+        Never,
+        Terminal,
+        Always
+    }
+}

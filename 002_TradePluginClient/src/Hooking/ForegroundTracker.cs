@@ -1,0 +1,56 @@
+using System;
+using System.Timers;
+using NLog;
+using TradePlugin.Proxy.Communication;
+
+namespace TradePlugin.Client.Hooking
+{
+    /// <summary>
+    /// Polls every 10 ms whether the terminal process owns the foreground window, raising an event
+    /// only on changes of the foreground process id.
+    /// </summary>
+    class ForegroundTracker : IDisposable
+    {
+        private readonly int _processId;
+        private readonly Timer _timer = new Timer(10);
+
+        private int _currentForegroundId;
+
+        public event Action<bool> IsForegroundChanged = delegate { };
+        public int CurrentForegroundId 
+        {
+            get { return _currentForegroundId; }
+            private set
+            {
+                // Unchanged ids raise nothing, so the event fires on transitions only.
+                if (_currentForegroundId == value) return;
+                _currentForegroundId = value;
+
+                IsForegroundChanged(IsForeground);
+            }
+        }
+
+        public bool IsForeground
+        {
+            get { return _processId == _currentForegroundId; }
+        }
+
+        public ForegroundTracker(IProxyService service)
+        {
+            _processId = service.GetProcessId();
+
+            _timer.Elapsed += TimerOnElapsed;
+            _timer.Start();
+        }
+
+        private void TimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
+        {
+            CurrentForegroundId = (int)WinApi.GetForegroundWindowProcessId();
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
+        }
+    }
+}

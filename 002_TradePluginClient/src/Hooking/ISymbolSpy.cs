@@ -1,0 +1,9 @@
+using System;
+
+namespace TradePlugin.Client.Hooking
+{
+    public interface ISymbolSpy
+    {
+        event Action<string> SymbolSelected;
+    }
+}

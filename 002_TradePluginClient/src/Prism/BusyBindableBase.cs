@@ -1,0 +1,17 @@
+using Microsoft.Practices.Prism.ViewModel;
+
+namespace TradePlugin.Client.Prism
+{
+    /// <summary>
+    /// Base view-model exposing a bindable busy flag that raises change notifications.
+    /// </summary>
+    public class BusyBindableBase : BindableBase
+    {
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get { return _isBusy; }
+            set { SetProperty(ref _isBusy, value); }
+        }
+    }
+}
