@@ -20,7 +20,7 @@ namespace TradePlugin.Shared.Public
             set;
         }
 
-        public global::Shared.Public.ClientSymbolConfiguration[] Symbols
+        public global::TradePlugin.Shared.Public.ClientSymbolConfiguration[] Symbols
         {
             get;
             set;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Shared.Public;
+using TradePlugin.Shared.Public;
 
 namespace TradePlugin.Shared.Public
 {
