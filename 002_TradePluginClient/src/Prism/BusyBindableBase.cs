@@ -1,5 +1,3 @@
-using Microsoft.Practices.Prism.ViewModel;
-
 namespace TradePlugin.Client.Prism
 {
     /// <summary>

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Windows.Input;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Expression.Interactivity.Core;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Utility;
 using TradePlugin.Client.Communication;
 using TradePlugin.Client.Data;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Utility;
 using TradePlugin.Client.Communication;
 using TradePlugin.Client.Extensions;
@@ -22,7 +22,7 @@ namespace TradePlugin.Client.ViewModels
     /// Shows confirmation, progress and result dialogs for trade requests; a background task
     /// watches for the user cancelling the progress dialog.
     /// </summary>
-    internal class ProgressViewModel : IProgressViewModel
+    internal class ProgressViewModel : IProgressViewModel, IDisposable
     {
         private static readonly Logger Logger = LogManager.GetLogger("ProgressViewModel");
         private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
