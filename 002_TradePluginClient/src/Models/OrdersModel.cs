@@ -82,14 +82,14 @@ namespace TradePlugin.Client.Models
                 p.Symbols.Any(s => s == boTrade.Symbol) && p.Intervals.Any(i => i == interval));
 
             // When the duration matches no configured interval for the symbol, the expiry is
-            // snapped to the single candidate interval if exactly one exists; otherwise it is left
+            // snapped to the configured interval within 4 seconds of it if exactly one exists; otherwise it is left
             // alone.
             if (!found)
             {
                     var list =
                         _configurationClient.ClientConfiguration.PayoutConfigurations.Where(
-                            p => p.Symbols.Any(s => s == boTrade.Symbol) && p.Intervals.Any(s => s - interval < 4))
-                            .SelectMany(c => c.Intervals)
+                            p => p.Symbols.Any(s => s == boTrade.Symbol) && p.Intervals.Any(s => Math.Abs(s - interval) < 4))
+                            .SelectMany(c => c.Intervals.Where(s => Math.Abs(s - interval) < 4))
                             .Distinct()
                             .ToList();
 

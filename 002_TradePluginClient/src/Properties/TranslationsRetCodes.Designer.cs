@@ -60,6 +60,15 @@ namespace TradePlugin.Client.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No error.
+        /// </summary>
+        public static string None {
+            get {
+                return ResourceManager.GetString("None", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Invalid argument.
         /// </summary>
         public static string InvalidArgument {
