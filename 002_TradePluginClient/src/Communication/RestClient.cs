@@ -112,6 +112,13 @@ namespace TradePlugin.Client.Communication
                     url.AppendFormat("{0}/configuration/{1}", _fastestUrl, _accountInfo.Login);
 
                     var data = client.DownloadString(url.ToString());
+                    // 204 comes without content and throws nothing, so it is caught as bad data
+                    // below and drops the URL too.
+                    if (string.IsNullOrEmpty(data))
+                    {
+                        throw new InvalidOperationException("No configuration for login " + _accountInfo.Login);
+                    }
+
                     // The tag is kept only when the server sends one, so the previous tag survives
                     // responses without it.
                     var newETag = client.ResponseHeaders?.Get("ETag");

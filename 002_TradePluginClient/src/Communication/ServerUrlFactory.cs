@@ -81,15 +81,16 @@ namespace TradePlugin.Client.Communication
 
                     var start = DateTime.UtcNow;
 
-                    var res = (HttpWebResponse)webRequest.GetResponse();
-
-                    var end = DateTime.UtcNow - start;
-
-                    if (res.StatusCode == HttpStatusCode.OK)
+                    using (var res = (HttpWebResponse)webRequest.GetResponse())
                     {
-                        // Only answers with 200 count; failing or slow-failing URLs are left out
-                        // without being blacklisted.
-                        chart.TryAdd(currentUrl, end);
+                        var end = DateTime.UtcNow - start;
+
+                        if (res.StatusCode == HttpStatusCode.OK)
+                        {
+                            // Only answers with 200 count; failing or slow-failing URLs are left out
+                            // without being blacklisted.
+                            chart.TryAdd(currentUrl, end);
+                        }
                     }
                 }
                 catch (Exception) { }

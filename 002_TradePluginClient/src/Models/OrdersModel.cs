@@ -82,8 +82,8 @@ namespace TradePlugin.Client.Models
                 p.Symbols.Any(s => s == boTrade.Symbol) && p.Intervals.Any(i => i == interval));
 
             // When the duration matches no configured interval for the symbol, the expiry is
-            // snapped to the configured interval within 4 seconds of it if exactly one exists; otherwise it is left
-            // alone.
+            // snapped to the configured interval within 4 seconds of it if exactly one exists;
+            // otherwise it is left alone.
             if (!found)
             {
                     var list =
