@@ -81,17 +81,19 @@ namespace TradePlugin.Client.Communication
 
                     var start = DateTime.UtcNow;
 
-                    using (var res = (HttpWebResponse)webRequest.GetResponse())
-                    {
-                        var end = DateTime.UtcNow - start;
+                    var res = (HttpWebResponse)webRequest.GetResponse();
 
-                        if (res.StatusCode == HttpStatusCode.OK)
-                        {
-                            // Only answers with 200 count; failing or slow-failing URLs are left out
-                            // without being blacklisted.
-                            chart.TryAdd(currentUrl, end);
-                        }
+                    var end = DateTime.UtcNow - start;
+
+                    if (res.StatusCode == HttpStatusCode.OK)
+                    {
+                        // Only answers with 200 count; failing or slow-failing URLs are left out
+                        // without being blacklisted.
+                        chart.TryAdd(currentUrl, end);
                     }
+
+                    // An open response holds one of the few connections allowed to the host.
+                    res.Close();
                 }
                 catch (Exception) { }
             });
