@@ -60,13 +60,12 @@ namespace TerminalStandIn
 
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-            if (args.Length > 1)
-                new Timer(s => stop.Set(), null, TimeSpan.FromSeconds(int.Parse(args[1])), Timeout.InfiniteTimeSpan);
-            else
+            var end = args.Length > 1 ? DateTime.Now.AddSeconds(int.Parse(args[1])) : DateTime.MaxValue;
+            if (args.Length <= 1)
                 new Thread(() => { Console.ReadLine(); stop.Set(); }) { IsBackground = true }.Start();
 
             ProxyExports.UpdateTimeOffset(0);
-            while (!stop.Wait(500))
+            while (!stop.Wait(500) && DateTime.Now < end)
                 Tick(symbols);
 
             ProxyExports.Stop();

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using TradePlugin.Client.Communication;
 using TradePlugin.Client.Data;
 using TradePlugin.Client.Models;
