@@ -47,6 +47,11 @@ namespace ConfigServer
         private JObject _data;
         private int _messageId;
 
+        /// <summary>
+        /// Raised once a changed data file is read and its configurations are pushed.
+        /// </summary>
+        public event Action DataChanged = () => { };
+
         public Server(string dataFile, string prefix)
         {
             _dataFile = Path.GetFullPath(dataFile);
@@ -79,9 +84,22 @@ namespace ConfigServer
                 foreach (var connection in _connections.Values)
                 {
                     var configuration = GetConfiguration(connection.Login);
-                    if (configuration != null)
+                    if (configuration == null)
+                        continue;
+                    try
+                    {
                         connection.Send(Message(new JObject { { "H", "ConfigurationHub" }, { "M", "UpdateConfiguration" }, { "A", new JArray(configuration) } }));
+                    }
+                    catch (Exception ex)
+                    {
+                        // A client that went away without aborting: its connection is dropped.
+                        Console.WriteLine("Dropping connection {0}: {1}", connection.Token, ex.Message);
+                        Connection dropped;
+                        _connections.TryRemove(connection.Token, out dropped);
+                        connection.Close();
+                    }
                 }
+                DataChanged();
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 using TradePlugin.Client.Communication;
 using TradePlugin.Client.Hooking;
@@ -11,11 +12,13 @@ using TradePlugin.Shared.Public;
 namespace TradePlugin.Tests
 {
     /// <summary>
-    /// Answers where the proxy would; keeps the requests sent to it.
+    /// Answers where the proxy would; keeps the requests sent to it. GetOpenTrades waits until
+    /// OpenTradesReleased is set, so that a test subscribes before OrdersModel's initial load.
     /// </summary>
     class FakeProxyService : IProxyService
     {
         public readonly BlockingCollection<BoRequest> Requests = new BlockingCollection<BoRequest>();
+        public readonly ManualResetEventSlim OpenTradesReleased = new ManualResetEventSlim();
         public BoQuote[] Prices = new BoQuote[0];
         public BoTrade[] Trades = new BoTrade[0];
 
@@ -24,7 +27,7 @@ namespace TradePlugin.Tests
         public void SendRequest(BoRequest request) { Requests.Add(request); }
         public BoQuote[] GetPrices() { return Prices; }
         public TimeSpan GetTimeOffset() { return TimeSpan.Zero; }
-        public BoTrade[] GetOpenTrades() { return Trades; }
+        public BoTrade[] GetOpenTrades() { OpenTradesReleased.Wait(); return Trades; }
         public int GetProcessId() { return 0; }
         public ClientInfo GetClientInfo() { return null; }
     }

@@ -85,6 +85,18 @@ namespace TradePlugin.Tests
             };
             _storage = new ConfigurationStorage(_configurationClient, clientInfo);
             _ordersModel = new OrdersModel(_service, _proxyClient, _configurationClient);
+            Take(Load(_ordersModel, _service));
+        }
+
+        /// <summary>
+        /// The model's trade updates, from its initial load on.
+        /// </summary>
+        private static BlockingCollection<BoTrade[]> Load(OrdersModel model, FakeProxyService service)
+        {
+            var updates = new BlockingCollection<BoTrade[]>();
+            model.TradesUpdated += updates.Add;
+            service.OpenTradesReleased.Set();
+            return updates;
         }
 
         private static ClientConfiguration Configuration()

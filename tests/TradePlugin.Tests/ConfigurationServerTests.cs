@@ -33,9 +33,13 @@ namespace TradePlugin.Tests
         {
             var data = JObject.Parse(File.ReadAllText(DataFile));
             edit(data);
+            var changed = new ManualResetEventSlim();
+            Action set = changed.Set;
+            _server.DataChanged += set;
             File.WriteAllText(DataFile, data.ToString());
             File.SetLastWriteTimeUtc(DataFile, DateTime.UtcNow);
-            Thread.Sleep(500);
+            Assert.True(changed.Wait(TimeSpan.FromSeconds(15)), "the data file was not read again");
+            _server.DataChanged -= set;
         }
 
         public void Dispose()
@@ -51,15 +55,17 @@ namespace TradePlugin.Tests
     }
 
     /// <summary>
-    /// The program's UrlFactory, with the blacklisted URLs noted and the URL replaceable.
+    /// The program's UrlFactory, with the blacklisted URLs noted and the URL replaceable; GetUrl
+    /// waits while Released is reset.
     /// </summary>
     class RecordingUrlFactory : IUrlFactory
     {
         public readonly UrlFactory Factory = new UrlFactory();
         public readonly BlockingCollection<string> Blacklisted = new BlockingCollection<string>();
+        public readonly ManualResetEventSlim Released = new ManualResetEventSlim(true);
         public string Url;
 
-        public string GetUrl(string serverName) { return Url ?? Factory.GetUrl(serverName); }
+        public string GetUrl(string serverName) { Released.Wait(); return Url ?? Factory.GetUrl(serverName); }
         public void Blacklist(string serverName, string addr) { Blacklisted.Add(addr); Factory.Blacklist(serverName, addr); }
         public void AddUrls(string serverName, string[] urls) { Factory.AddUrls(serverName, urls); }
     }
@@ -108,7 +114,7 @@ namespace TradePlugin.Tests
                 Assert.Same(first, client.ClientConfiguration);
 
                 _server.Edit(data => data["Configurations"]["1001"]["Symbols"][1]["Name"] = "USDJPY");
-                var second = Take(updates, TimeSpan.FromSeconds(3));
+                var second = Take(updates, Wait);
                 Assert.Equal(new[] { "EURUSD", "USDJPY" }, second.Symbols.Select(s => s.Name));
             }
         }
@@ -155,8 +161,12 @@ namespace TradePlugin.Tests
         public void UpdateServiceComparesTheServersVersion()
         {
             var urlFactory = new RecordingUrlFactory();
+            urlFactory.Released.Reset();
             var service = new UpdateService(Account(1001, "Local-Http"), urlFactory);
-            Thread.Sleep(500);
+            var versions = new BlockingCollection<Version>();
+            service.VersionUpdated += versions.Add;
+            urlFactory.Released.Set();
+            Take(versions, Wait);
 
             Assert.False(service.CheckForUpdate());
             Assert.Equal(service.CurrentVersion, service.UpdateVersion);

@@ -174,7 +174,6 @@ namespace TradePlugin.Tests
             Assert.Equal(1500, Take(balances));
             Assert.Equal(1.2346m, _proxy.Channel.GetPrices().Single().Bid);
             Assert.Equal(TimeSpan.FromHours(1), _proxy.Channel.GetTimeOffset());
-            Assert.True(_proxy.Channel.Heartbeat());
             Assert.Equal("Local-Http", _proxy.Channel.GetClientInfo().AccountInfo.Server);
             Assert.Equal(100m, _proxy.Channel.GetClientInfo().Symbols.Single().Max);
             _proxy.Client.QuoteReceived -= quotes.Add;

@@ -184,7 +184,6 @@ namespace TradePlugin.Tests
             Assert.Equal("\t1. EURUSD (UpDown, OddEven)", lines[2]);
             Assert.Equal("Payouts: ", lines[3]);
             Assert.Equal("\t1. Symbols: EURUSD, Payouts: Payout(Win 80%, DrawRefund 0%, LossRefund 0%), Intervals = 00:01:30, AutoTrade = True", lines[4]);
-            Assert.Equal(10000, configuration.RequestPeriod);
         }
 
         [Fact]

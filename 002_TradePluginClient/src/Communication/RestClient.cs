@@ -143,8 +143,8 @@ namespace TradePlugin.Client.Communication
                     if (status == HttpStatusCode.NotModified)
                         return;
 
-                    // 204 drops the current URL, so the next tick picks another server. Other HTTP
-                    // errors keep the URL.
+                    // WebClient does not throw on 204 (the empty answer above drops the URL), so
+                    // this branch is not reached by it. Other HTTP errors keep the URL.
                     if (status == HttpStatusCode.NoContent)
                     {
                         BlackListUrl();
