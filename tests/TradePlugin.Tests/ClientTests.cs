@@ -273,6 +273,21 @@ namespace TradePlugin.Tests
         }
 
         [Fact]
+        public void TradesBeforeTheFirstConfigurationKeepTheirExpiration()
+        {
+            var service = new FakeProxyService { Trades = new[] { Trade(1, 62) } };
+            var proxyClient = new ProxyClient();
+            var updates = Load(new OrdersModel(service, proxyClient, new FakeConfigurationClient()), service);
+
+            var loaded = Take(updates).Single();
+            proxyClient.UpdateTrades(new[] { Trade(2, 62) });
+            var pushed = Take(updates).Single();
+
+            Assert.Equal(62, (loaded.ExpirationTime - loaded.OpenTime).TotalSeconds);
+            Assert.Equal(62, (pushed.ExpirationTime - pushed.OpenTime).TotalSeconds);
+        }
+
+        [Fact]
         public void SymbolListsFollowTheConfiguration()
         {
             var updated = 0;

@@ -71,6 +71,11 @@ namespace TradePlugin.Client.Models
 
         private BoTrade[] ManageExpirationTime(BoTrade[] trades)
         {
+            // Before the first configuration there is nothing to snap an expiration to, so the
+            // terminal's expiration stays.
+            if (_configurationClient.ClientConfiguration == null)
+                return trades;
+
             return trades.Select(ValidateExpirationTime).ToArray();
         }
 
