@@ -114,6 +114,27 @@ namespace TradePlugin.Tests
         }
 
         [Fact]
+        public void AnErrorCodeThatRetCodesDoesNotNameReachesTheClient()
+        {
+            var callbacks = new BlockingCollection<BoRequestCallback>();
+            var quotes = new BlockingCollection<BoQuote>();
+            _proxy.Client.RequestCallbackReceived += callbacks.Add;
+            _proxy.Client.QuoteReceived += quotes.Add;
+            var id = Guid.NewGuid();
+
+            _proxy.Worker.RequestCallbackError(id.ToString(), 10019, "No money");
+            var error = Take(callbacks);
+            _proxy.Worker.UpdatePrice(new BoQuote { Symbol = "EURUSD", Bid = 1.3m, Ask = 1.3002m });
+
+            Assert.Equal(id, error.Guid);
+            Assert.Equal(10019, (int)error.Error);
+            Assert.Equal("No money", error.ErrorDescription);
+            Assert.Equal(1.3m, Take(quotes).Bid);
+            _proxy.Client.RequestCallbackReceived -= callbacks.Add;
+            _proxy.Client.QuoteReceived -= quotes.Add;
+        }
+
+        [Fact]
         public void FirstActionOfTheTypeIsBuy()
         {
             _proxy.Channel.SendRequest(BoRequest.Create(BinaryAction.Odd, 5, "EURUSD", 120, 75, 0, false));

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace TradePlugin.Proxy.Data
 {
@@ -10,7 +11,12 @@ namespace TradePlugin.Proxy.Data
         public Guid Guid { get; set; }
         public int Ticket { get; set; }
         public bool IsError { get; set; }
+        /// <summary>
+        /// Crosses WCF as ErrorCode, so that a code the enum does not name still arrives.
+        /// </summary>
+        [IgnoreDataMember]
         public RetCodes Error { get; set; }
+        public int ErrorCode { get { return (int)Error; } set { Error = (RetCodes)value; } }
         public string ErrorDescription { get; set; }
 
         public static BoRequestCallback CreateError(Guid guid, RetCodes error, string errorDescription)
