@@ -100,7 +100,11 @@ namespace TradePlugin.Client.ViewModels
 			_progress.Callback(request, callback);
 		}
 
-		public bool CanChangeSymbol { get; set; }
+		public bool CanChangeSymbol
+		{
+			get { return _canChangeSymbol; }
+			set { SetProperty(ref _canChangeSymbol, value); }
+		}
 
 		public ActionViewModel(IConfigurationStorage configurationStorage, Hooking.ISymbolSpy symbolSpy, IProgressViewModel progressViewModel, OrdersModel model)
 		{
@@ -234,5 +238,6 @@ namespace TradePlugin.Client.ViewModels
 		private IEnumerable<SymbolInfo> _symbols;
 		private bool _isAuto;
 		private decimal _currentPrice;
+		private bool _canChangeSymbol;
 	}
 }
