@@ -48,7 +48,7 @@ namespace TradePlugin.Shared.Public
 			// flag is written. "{1:0}" rounds the payout to a whole number, so 80.5 is written as
 			// "80%" or "81%" and is lost on a round trip.
 			return string.Format("{0} {1:0}% {2} {3}{4}", Action, Payout,
-			                     Expiration.ToString(DateTimeFormat), IsAutomatic ? BoCommentFlags.Automatic.ToString() : null,
+			                     Expiration.ToString(DateTimeFormat, CultureInfo.InvariantCulture), IsAutomatic ? BoCommentFlags.Automatic.ToString() : null,
 			                     GetCreatorPostfix()).Trim();
 		}
 

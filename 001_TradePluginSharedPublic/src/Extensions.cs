@@ -81,7 +81,7 @@ namespace TradePlugin.Shared.Public
 			var wholeNumber = (decimal)Math.Pow(10, digits);
 
 			// get last visible digit and check if it is even
-			bool isEven = decimal.ToInt32(Math.Round(rounded * wholeNumber)) % 2 == 0;
+			bool isEven = decimal.ToInt64(Math.Round(rounded * wholeNumber)) % 2 == 0;
 
 			switch (action)
 			{
@@ -104,7 +104,7 @@ namespace TradePlugin.Shared.Public
 			var wholeNumber = (decimal)Math.Pow(10, digits);
 
 			// get the last visible digit and check if it is less than 5
-			bool isSmall = decimal.ToInt32(Math.Round(rounded * wholeNumber)) % 10 < 5;
+			bool isSmall = decimal.ToInt64(Math.Round(rounded * wholeNumber)) % 10 < 5;
 
 			switch (action)
 			{

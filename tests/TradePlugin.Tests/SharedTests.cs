@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using TradePlugin.Shared.Public;
 using Xunit;
 
@@ -83,6 +85,26 @@ namespace TradePlugin.Tests
         }
 
         [Fact]
+        public void ToStringWritesTheExpirationWithColonsInAnyCulture()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            var previous = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = culture;
+            try
+            {
+                var text = new BoTradeComment { Action = BinaryAction.Up, Payout = 80, Expiration = new DateTime(2024, 3, 5, 14, 30, 0) }.ToString();
+
+                Assert.Equal("Up 80% 24.03.05-14:30:00", text);
+                Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 0), BoTradeComment.Parse(text).Expiration);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
         public void WithoutFlagsNothingTrailsAndNullConvertsToNull()
         {
             var comment = new BoTradeComment { Action = BinaryAction.Up, Payout = 80, Expiration = new DateTime(2024, 1, 2, 3, 4, 5) };
@@ -124,6 +146,8 @@ namespace TradePlugin.Tests
         [InlineData(BinaryAction.Small, 1.23457, 5, BinaryResult.Loss)]
         [InlineData(BinaryAction.Small, 1.23454, 5, BinaryResult.Win)]
         [InlineData(BinaryAction.Big, 1.23454, 5, BinaryResult.Loss)]
+        [InlineData(BinaryAction.Odd, 54321.12345, 5, BinaryResult.Win)]
+        [InlineData(BinaryAction.Small, 54321.12345, 5, BinaryResult.Loss)]
         public void OddEvenAndBigSmallReadTheLastVisibleDigit(BinaryAction action, double close, int digits, BinaryResult result)
         {
             // The open price does not count, so an equal open is no draw.
