@@ -12,7 +12,7 @@ using TradePlugin.Shared.Public;
 namespace TradePlugin.Tests
 {
     /// <summary>
-    /// Answers where the proxy would; keeps the requests sent to it. GetOpenTrades waits until
+    /// Answers where the proxy would; keeps the requests sent to it, or throws SendError. GetOpenTrades waits until
     /// OpenTradesReleased is set, so that a test subscribes before OrdersModel's initial load.
     /// </summary>
     class FakeProxyService : IProxyService
@@ -21,10 +21,11 @@ namespace TradePlugin.Tests
         public readonly ManualResetEventSlim OpenTradesReleased = new ManualResetEventSlim();
         public BoQuote[] Prices = new BoQuote[0];
         public BoTrade[] Trades = new BoTrade[0];
+        public Exception SendError;
 
         public void Register() { }
         public bool Heartbeat() { return true; }
-        public void SendRequest(BoRequest request) { Requests.Add(request); }
+        public void SendRequest(BoRequest request) { if (SendError != null) throw SendError; Requests.Add(request); }
         public BoQuote[] GetPrices() { return Prices; }
         public TimeSpan GetTimeOffset() { return TimeSpan.Zero; }
         public BoTrade[] GetOpenTrades() { OpenTradesReleased.Wait(); return Trades; }

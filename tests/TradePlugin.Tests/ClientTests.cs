@@ -161,6 +161,20 @@ namespace TradePlugin.Tests
         }
 
         [Fact]
+        public void ManualTradeThatCannotBeSentIsReported()
+        {
+            var model = new NewOrderModel(_service, _proxyClient);
+            var messages = new List<MessageEventArgs>();
+            model.MessageRequest += (s, e) => messages.Add(e);
+            _service.SendError = new InvalidOperationException("The proxy is gone");
+
+            model.SendRequest(BoRequest.Create(BinaryAction.Up, 5, "EURUSD", 60, 80, 0, false));
+
+            Assert.Equal(Translations.UnableOpen, messages.Single().Title);
+            Assert.EndsWith("The proxy is gone", messages.Single().Message);
+        }
+
+        [Fact]
         public void SubmitWithoutSymbolGivesInvalidData()
         {
             var viewModel = CreateActionViewModel();
@@ -225,7 +239,7 @@ namespace TradePlugin.Tests
         }
 
         [Fact]
-        public void AutoTradeDropsALateReply()
+        public void AutoTradeAdoptsALateReply()
         {
             var model = new AutoTradeModel(_service, _proxyClient, _ordersModel);
             var callbacks = new List<BoRequestCallback>();
@@ -238,10 +252,11 @@ namespace TradePlugin.Tests
             request.Created = DateTime.Now.AddSeconds(-6);
             _proxyClient.RequestCallback(new BoRequestCallback { Guid = request.Guid, Ticket = 9 });
 
-            Assert.Empty(callbacks);
-            Assert.Equal(0, model.Ticket);
-            Assert.Equal(Translations.TradeFailed, messages.Single().Title);
-            Assert.True(model.IsRunning);
+            Assert.Equal(9, callbacks.Single().Ticket);
+            Assert.Equal(9, model.Ticket);
+            Assert.Empty(messages);
+            _proxyClient.UpdateTrades(new BoTrade[0]);
+            Assert.Same(request, Take(_service.Requests));
         }
 
         private static BoTrade Trade(int id, int seconds)
@@ -264,6 +279,7 @@ namespace TradePlugin.Tests
             _proxyClient.UpdateTrades(new[] { Trade(1, 62), Trade(2, 120), Trade(3, 90) });
             var trades = Take(updates);
 
+            Assert.Equal(new[] { 1, 2, 3 }, _ordersModel.Trades.Select(t => t.Id));
             Assert.Equal(1.5m, _ordersModel.GetCurrentPrice("EURUSD"));
             Assert.Equal(1.3m, _ordersModel.GetCurrentPrice("GBPUSD"));
             Assert.Equal(0m, _ordersModel.GetCurrentPrice("USDJPY"));

@@ -141,6 +141,8 @@ namespace TradePlugin.Tests
         [Fact]
         public void SignalrClientGetsTheConfigurationAndItsChanges()
         {
+            _server.Edit(data => data["Configurations"]["1001"]["ServerUrls"] = new JArray(ConfigServerFixture.Url));
+            var storedFile = Path.Combine(Path.GetDirectoryName(typeof(UrlFactory).Assembly.Location), "Local-SignalR.txt");
             var updates = new BlockingCollection<ClientConfiguration>();
             using (var client = new SignalrClient(Account(1001, "Local-SignalR"), new UrlFactory()))
             {
@@ -150,10 +152,16 @@ namespace TradePlugin.Tests
                 var first = Take(updates, Wait);
                 Assert.Equal(2, first.Symbols.Length);
                 Assert.Same(first, client.ClientConfiguration);
+                Assert.Equal(new[] { ConfigServerFixture.Url }, File.ReadAllLines(storedFile));
 
-                _server.Edit(data => data["Configurations"]["1001"]["PayoutConfigurations"][0]["Intervals"] = new JArray(120));
+                _server.Edit(data =>
+                {
+                    data["Configurations"]["1001"]["PayoutConfigurations"][0]["Intervals"] = new JArray(120);
+                    data["Configurations"]["1001"]["ServerUrls"] = new JArray();
+                });
                 var second = Take(updates, Wait);
                 Assert.Equal(new[] { 120 }, second.PayoutConfigurations[0].Intervals);
+                Assert.False(File.Exists(storedFile));
             }
         }
 
@@ -211,6 +219,11 @@ namespace TradePlugin.Tests
 
                 factory.AddUrls("Local-Http", new string[0]);
                 Assert.False(File.Exists(storedFile));
+
+                factory.AddUrls("Local-Other", new[] { ConfigServerFixture.Url });
+                factory.AddUrls("Local-Other", new[] { otherUrl });
+                Assert.Equal(otherUrl, factory.GetUrl("Local-Other"));
+                factory.AddUrls("Local-Other", new string[0]);
             }
         }
     }

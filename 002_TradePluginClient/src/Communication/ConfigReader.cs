@@ -69,9 +69,9 @@ namespace TradePlugin.Client.Communication
             }
             var line = lines
                 .Split(new[] { Environment.NewLine, "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries)
-                .FirstOrDefault(s => s.Contains(serverName) && s.StartsWith("#"));
+                .FirstOrDefault(s => s.StartsWith("#") && GetServerNames(s).Contains(serverName));
             if (line != null && line.Trim('#').Split(',')
-                .First(s => s.Contains(serverName)).IndexOf("/Http", StringComparison.OrdinalIgnoreCase) >= 0)
+                .First(s => GetServerNames(s).Contains(serverName)).IndexOf("/Http", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return true; 
             }

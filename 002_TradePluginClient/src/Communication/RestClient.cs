@@ -29,6 +29,7 @@ namespace TradePlugin.Client.Communication
         private readonly IUrlFactory _urlFactory;
         private readonly AccountInfo _accountInfo;
         private ClientConfiguration _clientConfiguration;
+        private readonly object _fetchLock = new object();
 
         public event Action<ClientConfiguration> ConfigurationUpdated = b => { };
 
@@ -71,6 +72,12 @@ namespace TradePlugin.Client.Communication
         /// </summary>
         void _timer_Elapsed(Object sender)
         {
+            // A tick that comes while the last fetch still runs is skipped.
+            if (!Monitor.TryEnter(_fetchLock))
+            {
+                return;
+            }
+
             try
             {
                 GetConfiguration();
@@ -78,6 +85,10 @@ namespace TradePlugin.Client.Communication
             catch (Exception e)
             {
                 Logger.Warn("Unexpected exception", e);
+            }
+            finally
+            {
+                Monitor.Exit(_fetchLock);
             }
         }
 
@@ -192,7 +203,7 @@ namespace TradePlugin.Client.Communication
 
         public void Dispose()
         {
-            _timer.Dispose();
+            _timer?.Dispose();
         }
     }
 }

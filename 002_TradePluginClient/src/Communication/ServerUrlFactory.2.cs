@@ -8,7 +8,7 @@ using Timer = System.Threading.Timer;
 
 namespace TradePlugin.Client.Communication
 {
-    internal class ServerUrlFactory
+    internal class RandomServerUrlFactory
     {
         private static readonly Logger Logger = LogManager.GetLogger("ServerUrlFactory");
         private readonly IList<string> _urls;
@@ -17,7 +17,7 @@ namespace TradePlugin.Client.Communication
         private readonly object _syncRoot = new object();
         private readonly Timer _timer;
 
-        public ServerUrlFactory(IList<string> urls, string serverName)
+        public RandomServerUrlFactory(IList<string> urls, string serverName)
         {
             _urls = urls;
             _serverName = serverName;

@@ -95,6 +95,11 @@ namespace TradePlugin.Client.Communication
                     // An open response holds one of the few connections allowed to the host.
                     res.Close();
                 }
+                catch (WebException e)
+                {
+                    // An error answer holds its connection as well.
+                    e.Response?.Close();
+                }
                 catch (Exception) { }
             });
 

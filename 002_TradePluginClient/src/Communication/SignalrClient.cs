@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Web.Script.Serialization;
 using Microsoft.AspNet.SignalR.Client;
@@ -58,6 +59,8 @@ namespace TradePlugin.Client.Communication
             _timer.Start();
         }
 
+        // The timer and a failed download may restart at once; one restart runs at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RestartHubConnection()
         {
             DisposeConnection(false);
@@ -88,11 +91,11 @@ namespace TradePlugin.Client.Communication
         private void OnConfigurationUpdated(ClientConfiguration configuration)
         {
             Logger.Info("Configuration updated: "+Environment.NewLine+configuration);
-            if(configuration != null && ClientConfiguration != null)
+            if(configuration != null)
             {
                 var serializer = new JavaScriptSerializer();
                 var newUrls = serializer.Serialize(configuration.ServerUrls);
-                var oldUrls = serializer.Serialize(ClientConfiguration.ServerUrls);
+                var oldUrls = serializer.Serialize(ClientConfiguration?.ServerUrls);
                 if(newUrls != oldUrls)
                     _urlFactory.AddUrls(_accountInfo.Server, configuration.ServerUrls);
             }

@@ -151,12 +151,13 @@ namespace TradePlugin.Client.Communication
             try
             {
                 var notifier = new AutoResetEvent(false);
+                // Only the name counts, so the file stays in the working folder.
                 _updateFileInfo = new FileInfo(string.IsNullOrWhiteSpace(_updateInfo.FileName)
                                                    ? "update.exe"
-                                                   : _updateInfo.FileName);
+                                                   : Path.GetFileName(_updateInfo.FileName));
 
-                if(_webClient == null)
-                    _webClient = new WebClient();
+                // A new client for each attempt, so the completion handler is added once.
+                _webClient = new WebClient();
 
                 _webClient.DownloadFileCompleted += (sender, e) =>
                                                     {
@@ -205,6 +206,7 @@ namespace TradePlugin.Client.Communication
                     var installerParams = "/silent /dir=\"" + installPath + "\"";
                     Logger.Info("Update installer started with arguments: {0}", installerParams);
                     Process.Start(_updateFileInfo.FullName, installerParams);
+                    return true;
                 }
             }
             catch(Exception exc)
@@ -212,7 +214,7 @@ namespace TradePlugin.Client.Communication
                 Logger.Error(exc);
             }
 
-            return true;
+            return false;
         }
     }
 }

@@ -123,7 +123,7 @@ namespace TradePlugin.Client.Communication
                 _factories[serverName] = new ServerUrlFactory(combinedUrls, serverName);
             }
             else
-                _factories.Add(serverName, new ServerUrlFactory(storedUrls, serverName));
+                _factories[serverName] = new ServerUrlFactory(storedUrls, serverName);
         }
 
         private ServerUrlFactory GetFactory(string serverName)

@@ -7,7 +7,7 @@ namespace TradePlugin.Client.Hooking
 {
     /// <summary>
     /// Polls every 10 ms whether the terminal process owns the foreground window, raising an event
-    /// only on changes of the foreground process id.
+    /// only when that changes.
     /// </summary>
     class ForegroundTracker : IDisposable
     {
@@ -22,11 +22,11 @@ namespace TradePlugin.Client.Hooking
             get { return _currentForegroundId; }
             private set
             {
-                // Unchanged ids raise nothing, so the event fires on transitions only.
-                if (_currentForegroundId == value) return;
+                // The event fires only when the terminal gains or loses the foreground.
+                var wasForeground = IsForeground;
                 _currentForegroundId = value;
 
-                IsForegroundChanged(IsForeground);
+                if (IsForeground != wasForeground) IsForegroundChanged(IsForeground);
             }
         }
 

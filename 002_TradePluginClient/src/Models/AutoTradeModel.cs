@@ -100,13 +100,11 @@ namespace TradePlugin.Client.Models
             if (_waitingFor == null) return;
             if (callback.Guid != _waitingFor.Guid) return;
 
-            // A reply arriving 5 seconds or more after the request was created is reported as
-            // failed and not adopted, so _waitingFor stays set and repeating pauses.
+            // A reply arriving 5 seconds or more after the request was created is logged as late
+            // and still adopted, so its ticket is kept and repeating goes on.
             if (DateTime.Now - _waitingFor.Created >= TimeSpan.FromSeconds(5))
             {
-                Logger.Warn("{0} #{1}, Ticket: (#{2})", Translations.TradeFailed, callback.Guid, callback.Ticket);
-                OnMessageRequest(Translations.TradeFailed, _waitingFor.ToString());
-                return;
+                Logger.Warn("Late reply #{0}, Ticket: (#{1})", callback.Guid, callback.Ticket);
             }
 
             RequestAnswered(_waitingFor, callback);

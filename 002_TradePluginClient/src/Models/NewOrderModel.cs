@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using NLog;
 using TradePlugin.Client.Communication;
 using TradePlugin.Client.Data;
+using TradePlugin.Client.Extensions;
+using TradePlugin.Client.Properties;
 using TradePlugin.Proxy.Communication;
 using TradePlugin.Proxy.Data;
 
@@ -71,6 +73,7 @@ namespace TradePlugin.Client.Models
             catch (Exception ex)
             {
                 Logger.Warn("Unable to send request " + request, ex);
+                OnMessageRequest(Translations.UnableOpen, request.ToStringLocalized() + Environment.NewLine + ex.Message);
                 // A failed send is removed again so the queue holds only requests that actually
                 // went out.
                 Requests.TryRemove(request.Guid, out request);

@@ -54,7 +54,7 @@ namespace TradePlugin.Client.Models
             _configurationClient = configurationClient;
 
             proxyClient.QuoteReceived += ProxyClientOnQuoteReceived;
-            proxyClient.OpenTradesUpdated += OnTradesUpdated;
+            proxyClient.OpenTradesUpdated += trades => Trades = trades;
 
             Trades = new BoTrade[0];
 

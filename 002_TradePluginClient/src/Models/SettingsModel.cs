@@ -31,9 +31,8 @@ namespace TradePlugin.Client.Models
             try
             {
                 var content = File.ReadAllText(SettingsPath);
-                // A missing or unreadable file falls back to default settings; only a file holding
-                // just "null" yields null here.
-                return JsonConvert.DeserializeObject<Settings>(content);
+                // A missing, unreadable, empty or "null" file falls back to default settings.
+                return JsonConvert.DeserializeObject<Settings>(content) ?? new Settings();
             }
             catch (Exception ex)
             {

@@ -48,6 +48,7 @@ namespace TradePlugin.Client.ViewModels
         private readonly IUnityContainer _container;
         private readonly Task _isCancelledChecker;
         private Pair<Guid, ProgressDialogController> _dialogController;
+        private Pair<Guid, Task> _dialogOpening;
         private MetroWindow mainWindow;
 
         private MetroWindow MainWindow
@@ -72,13 +73,21 @@ namespace TradePlugin.Client.ViewModels
         /// </summary>
         public void Callback(BoRequest request, BoRequestCallback callback)
         {
+            // A callback that comes while its progress dialog is still opening is handled once
+            // the dialog is stored.
+            var opening = _dialogOpening;
+            if (opening != null && opening.First == callback.Guid && !opening.Second.IsCompleted)
+            {
+                opening.Second.ContinueWith(t => Callback(request, callback));
+                return;
+            }
+
             var requestString = request == null ? null : request.ToStringLocalized();
             var pair = _dialogController;
-            if (pair != null && pair.First == callback.Guid)
+            // Cleared before closing, in one step, so the cancel watcher cannot close the same
+            // controller again.
+            if (pair != null && pair.First == callback.Guid && Interlocked.CompareExchange(ref _dialogController, null, pair) == pair)
             {
-                // Cleared before closing so the cancel watcher cannot close the same controller
-                // again.
-                _dialogController = null;
                 // Blocks until the dialog is gone, so the following message does not appear while
                 // it is still open.
                 pair.Second.CloseAsync().Wait();
@@ -153,11 +162,14 @@ namespace TradePlugin.Client.ViewModels
                 return;
             }
 
+            var opened = new TaskCompletionSource<bool>();
+            _dialogOpening = Pair.Make(request.Guid, (Task) opened.Task);
             MainWindow.Dispatcher.BeginInvoke((Action) (() =>
             {
                 MainWindow
                     .ShowProgressAsync(Translations.InProgress, request.ToStringLocalized(), true, ProgressDialogSettings)
-                    .ContinueWith(t => _dialogController = Pair.Make(request.Guid, t.Result));
+                    .ContinueWith(t => _dialogController = Pair.Make(request.Guid, t.Result))
+                    .ContinueWith(t => opened.SetResult(true));
             }));
         }
 
@@ -182,11 +194,10 @@ namespace TradePlugin.Client.ViewModels
                     }
 
                     var controller = pair.Second;
-                    if (controller.IsCanceled)
+                    // Cleared first, in one step, so a callback for this request does not close
+                    // the dialog twice.
+                    if (controller.IsCanceled && Interlocked.CompareExchange(ref _dialogController, null, pair) == pair)
                     {
-                        // Cleared first so a later callback for this request does not close the
-                        // dialog twice.
-                        _dialogController = null;
                         Action a = () => controller.CloseAsync();
                         MainWindow.Dispatcher.BeginInvoke(a);
                     }
