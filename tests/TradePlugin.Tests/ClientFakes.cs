@@ -12,8 +12,9 @@ using TradePlugin.Shared.Public;
 namespace TradePlugin.Tests
 {
     /// <summary>
-    /// Answers where the proxy would; keeps the requests sent to it, or throws SendError. GetOpenTrades waits until
-    /// OpenTradesReleased is set, so that a test subscribes before OrdersModel's initial load.
+    /// Answers where the proxy would; keeps the requests sent to it, or throws SendError.
+    /// GetOpenTrades waits until OpenTradesReleased is set, so that a test subscribes before
+    /// OrdersModel's initial load.
     /// </summary>
     class FakeProxyService : IProxyService
     {
