@@ -1,17 +1,16 @@
-using System;
-using TradePlugin.Proxy.Data;
-
 namespace TradePlugin.Proxy.Queues
 {
+    using System;
+
+    using TradePlugin.Proxy.Data;
+
     /// <summary>
-    /// Holds only requests derived from RequestBase and carries their back-office callbacks.
+    /// Adds a callback channel to the plain request queue.
     /// </summary>
-    internal interface IRequestQueue<T> : IQueue<T> where T : RequestBase
+    internal interface IRequestQueue : IQueue<BoRequest>
     {
         event Action<BoRequestCallback> CallbackReceived;
-        /// <summary>
-        /// Passes the callback on to CallbackReceived subscribers.
-        /// </summary>
+
         void Callback(BoRequestCallback callback);
     }
 }

@@ -32,11 +32,11 @@ namespace TradePlugin.Client.Communication
             {
                 do
                 {
-                    var pureUrls = _urls.Where(str => !_brokenUrls.Contains(str)).ToList();
-                    if(pureUrls.Count == 0)
+                    var workingUrls = _urls.Where(str => !_brokenUrls.Contains(str)).ToList();
+                    if(workingUrls.Count == 0)
                         ResetBroken();
                     else
-                        return pureUrls[(Environment.TickCount & int.MaxValue)%pureUrls.Count];
+                        return workingUrls[(Environment.TickCount & int.MaxValue)%workingUrls.Count];
                 } while(true);
             }
         }
