@@ -189,7 +189,7 @@ namespace TradePlugin.Tests
             _proxy.Worker.UpdatePrice(new BoQuote { Symbol = "EURUSD", Bid = 1.2345m, Ask = 1.2347m });
             _proxy.Worker.UpdatePrice(new BoQuote { Symbol = "EURUSD", Bid = 1.2346m, Ask = 1.2348m });
             _proxy.Worker.UpdateBalance(1500);
-            _proxy.Worker.UpdateTimeOffet(3600);
+            _proxy.Worker.UpdateTimeOffset(3600);
 
             Assert.Equal(1.2345m, Take(quotes).Bid);
             Assert.Equal(1500, Take(balances));

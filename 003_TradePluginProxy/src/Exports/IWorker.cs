@@ -6,7 +6,7 @@ namespace TradePlugin.Proxy.Exports
     internal interface IWorker
     {
         void UpdateTrades(IEnumerable<MqlTrade> trades);
-        void UpdateTimeOffet(int offset);
+        void UpdateTimeOffset(int offset);
         void UpdateBalance(double balance);
         void UpdateFreeMargin(double freeMargin);
         /// <summary>

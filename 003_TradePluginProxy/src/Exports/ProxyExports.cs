@@ -99,7 +99,7 @@ namespace TradePlugin.Proxy.Exports
         [DllExport("UpdateTimeOffset", CallingConvention = CallingConvention.StdCall)]
         public static void UpdateTimeOffset(int offset)
         {
-            _worker.UpdateTimeOffet(offset);
+            _worker.UpdateTimeOffset(offset);
         }
 
         [DllExport("UpdateBalance", CallingConvention = CallingConvention.StdCall)]

@@ -74,7 +74,7 @@ namespace TradePlugin.Proxy.Exports
             return new DateTimeOffset(UnixEpoch.AddSeconds(time), TimeSpan.Zero);
         }
 
-        public void UpdateTimeOffet(int offset)
+        public void UpdateTimeOffset(int offset)
         {
             _service.UpdateTimeOffset(TimeSpan.FromSeconds(offset));
         }
