@@ -20,7 +20,7 @@ namespace TradePlugin.Shared.Public
             set;
         }
 
-        public global::TradePlugin.Shared.Public.ClientSymbolConfiguration[] Symbols
+        public ClientSymbolConfiguration[] Symbols
         {
             get;
             set;

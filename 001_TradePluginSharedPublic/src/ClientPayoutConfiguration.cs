@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using TradePlugin.Shared.Public;
 
 namespace TradePlugin.Shared.Public
 {
