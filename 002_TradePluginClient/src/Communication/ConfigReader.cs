@@ -37,23 +37,23 @@ namespace TradePlugin.Client.Communication
             string[] result = new string[serverNames.Length];
             for (int i = 0; i < serverNames.Length; i++)
             {
-                int removeHttpLength = serverNames[i].IndexOf(removeStringHttp, StringComparison.OrdinalIgnoreCase);
-                int removeSignalrLength = serverNames[i].IndexOf(removeStringSignalR, StringComparison.OrdinalIgnoreCase);
+                int httpMarkerIndex = serverNames[i].IndexOf(removeStringHttp, StringComparison.OrdinalIgnoreCase);
+                int signalrMarkerIndex = serverNames[i].IndexOf(removeStringSignalR, StringComparison.OrdinalIgnoreCase);
                 // "/Http" is checked first, so a name carrying both markers keeps "/SignalR".
-                if(removeHttpLength >= 0)
+                if(httpMarkerIndex >= 0)
                 {
-                    result[i] = serverNames[i].Remove(removeHttpLength, removeStringHttp.Length);
+                    result[i] = serverNames[i].Remove(httpMarkerIndex, removeStringHttp.Length);
                 }
-                else if (removeSignalrLength >= 0)
+                else if (signalrMarkerIndex >= 0)
                 {
-                    result[i] = serverNames[i].Remove(removeSignalrLength, removeStringSignalR.Length);
+                    result[i] = serverNames[i].Remove(signalrMarkerIndex, removeStringSignalR.Length);
                 }
                 else
                 {
                     result[i] = serverNames[i];
                 }
             }
-            return result.ToArray();
+            return result;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace TradePlugin.Client.Communication
                 .Split(new[] { Environment.NewLine, "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries)
                 .FirstOrDefault(s => s.StartsWith("#") && GetServerNames(s).Contains(serverName));
             if (line != null && line.Trim('#').Split(',')
-                .First(s => GetServerNames(s).Contains(serverName)).IndexOf("/Http", StringComparison.OrdinalIgnoreCase) >= 0)
+                .First(s => GetServerNames(s).Contains(serverName)).IndexOf(removeStringHttp, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return true; 
             }

@@ -16,7 +16,7 @@ namespace TradePlugin.Client.Communication
     {
         private static readonly Logger Logger = LogManager.GetLogger("RestClient");
 
-        private string _fastestUrl { get; set; }
+        private string _fastestUrl;
         /// <summary>
         /// A non-empty tag is sent as If-None-Match, so the first request already carries it.
         /// </summary>
@@ -50,7 +50,7 @@ namespace TradePlugin.Client.Communication
             if (_timer == null)
             {
                 // Due time zero fetches at once; repeated calls do not create a second timer.
-                _timer = new Timer(_timer_Elapsed, null, 0, _period);
+                _timer = new Timer(TimerOnElapsed, null, 0, _period);
             }
         }
 
@@ -70,7 +70,7 @@ namespace TradePlugin.Client.Communication
         /// Exceptions are caught here because an exception escaping a timer callback would end the
         /// process.
         /// </summary>
-        void _timer_Elapsed(Object sender)
+        void TimerOnElapsed(Object sender)
         {
             // A tick that comes while the last fetch still runs is skipped.
             if (!Monitor.TryEnter(_fetchLock))

@@ -69,7 +69,7 @@ namespace TradePlugin.Client.Communication
 
         private string FindFastestServer()
         {
-            var chart = new ConcurrentDictionary<string, TimeSpan>();
+            var responseTimes = new ConcurrentDictionary<string, TimeSpan>();
 
             // All remaining URLs are probed in parallel; the probe path depends on whether the
             // server line marks HTTP.
@@ -83,13 +83,13 @@ namespace TradePlugin.Client.Communication
 
                     var res = (HttpWebResponse)webRequest.GetResponse();
 
-                    var end = DateTime.UtcNow - start;
+                    var elapsed = DateTime.UtcNow - start;
 
                     if (res.StatusCode == HttpStatusCode.OK)
                     {
                         // Only answers with 200 count; failing or slow-failing URLs are left out
                         // without being blacklisted.
-                        chart.TryAdd(currentUrl, end);
+                        responseTimes.TryAdd(currentUrl, elapsed);
                     }
 
                     // An open response holds one of the few connections allowed to the host.
@@ -103,14 +103,14 @@ namespace TradePlugin.Client.Communication
                 catch (Exception) { }
             });
 
-            if (chart.Count == 0)
+            if (responseTimes.Count == 0)
             {
                 // Null tells the caller no URL answered this round.
                 return null;
             }
 
             // The URL with the shortest measured response time wins.
-            return chart.Aggregate((l, r) => l.Value < r.Value ? l : r).Key;
+            return responseTimes.Aggregate((l, r) => l.Value < r.Value ? l : r).Key;
         }
     }
 }

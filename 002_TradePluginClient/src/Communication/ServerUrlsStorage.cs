@@ -12,44 +12,44 @@ namespace TradePlugin.Client.Communication
         private static readonly string Directory;
         private const string cFileNameExtension = ".txt";
         private static readonly Logger Logger;
-        private static readonly IDictionary<string, string[]> StoredURls;
+        private static readonly IDictionary<string, string[]> StoredUrls;
 
         static ServerUrlsStorage()
         {
             Directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "";
             Logger = LogManager.GetLogger("ServerUrlsStorage");
-            StoredURls = new Dictionary<string, string[]>();
+            StoredUrls = new Dictionary<string, string[]>();
             var dInfo = new DirectoryInfo(Directory);
             var searchPattern = $"*{cFileNameExtension}";
             foreach(var file in dInfo.GetFiles(searchPattern))
             {
                 var serverName = Path.GetFileNameWithoutExtension(file.Name);
-                StoredURls.Add(serverName, LoadFromFile(serverName));
+                StoredUrls.Add(serverName, LoadFromFile(serverName));
             }
         }
 
         public static string[] Load(string serverName)
         {
             string[] urls;
-            if(StoredURls.TryGetValue(serverName, out urls))
+            if(StoredUrls.TryGetValue(serverName, out urls))
                 return urls;
             urls = LoadFromFile(serverName);
-            StoredURls.Add(serverName, urls);
+            StoredUrls.Add(serverName, urls);
             return urls;
         }
 
         public static bool Save(string serverName, string[] urls)
         {
             string[] storedUrls = null;
-            if(StoredURls.TryGetValue(serverName, out storedUrls))
+            if(StoredUrls.TryGetValue(serverName, out storedUrls))
             {
                 if(ArraysEqual(storedUrls, urls))
                     return false;
-                StoredURls[serverName] = urls;
+                StoredUrls[serverName] = urls;
             }
             else
             {
-                StoredURls.Add(serverName, urls);
+                StoredUrls.Add(serverName, urls);
             }
 
             if(urls == null || urls.Length == 0)

@@ -69,7 +69,7 @@ namespace TradePlugin.Client.Communication
         public bool CheckForUpdate()
         {
             var baseUrl = _urlFactory.GetUrl(_accountInfo.Server);
-            Version tempVersion;
+            Version version;
             try
             {
                 using(var client = new WebClient {Encoding = Encoding.UTF8})
@@ -81,15 +81,15 @@ namespace TradePlugin.Client.Communication
             }
             catch (WebException wexc)
             {
-                var statusCode = wexc.Response as HttpWebResponse;
+                var response = wexc.Response as HttpWebResponse;
 
                 var err = new StringBuilder();
                 err.AppendLine("Check for update is not available");
                 err.AppendLine(wexc.Message);
                 err.AppendLine(wexc.Status.ToString());
 
-                if(statusCode != null && statusCode.StatusCode == HttpStatusCode.NotFound)
-                    err.AppendLine(statusCode.StatusCode.ToString());
+                if(response != null && response.StatusCode == HttpStatusCode.NotFound)
+                    err.AppendLine(response.StatusCode.ToString());
                 else
                     _urlFactory.Blacklist(_accountInfo.Server, baseUrl);
                 
@@ -104,7 +104,7 @@ namespace TradePlugin.Client.Communication
 
             if(_updateInfo == null ||
                string.IsNullOrWhiteSpace(_updateInfo.Version) ||
-               !Version.TryParse(_updateInfo.Version, out tempVersion) ||
+               !Version.TryParse(_updateInfo.Version, out version) ||
                string.IsNullOrWhiteSpace(_updateInfo.Url))
             {
                 Logger.Error("AutoUpdate is unable {0}", _updateInfo == null ? "" : _updateInfo.Version);
@@ -112,11 +112,11 @@ namespace TradePlugin.Client.Communication
                 throw new UpdateNotAvailableException(Translations.UpdateCheckNotAvailable);
             }
 
-            UpdateVersion = tempVersion;
+            UpdateVersion = version;
             UpdateDescription = _updateInfo.Description;
 
-            UpdateAvailable = tempVersion > _currentVersion;
-            VersionUpdated(tempVersion);
+            UpdateAvailable = version > _currentVersion;
+            VersionUpdated(version);
             return UpdateAvailable;
         }
 

@@ -71,14 +71,14 @@ namespace TradePlugin.Client.Hooking
             // Returning false stops the enumeration.
             if (target == null) return false;
 
-            var orderWindow = new ChartWindow(hWnd);
+            var chartWindow = new ChartWindow(hWnd);
             // Windows that are not ready charts are skipped and enumeration continues.
-            if (!orderWindow.IsChartWindowReady) return true;
+            if (!chartWindow.IsChartWindowReady) return true;
 
-            if (!orderWindow.Equals(target.PreviousChartWindow))
+            if (!chartWindow.Equals(target.PreviousChartWindow))
             {
                 target.IsChanged = true;
-                target.ChartWindow = orderWindow;
+                target.ChartWindow = chartWindow;
             }
 
             // Only the first ready chart is considered, whether or not it changed.

@@ -51,8 +51,8 @@ namespace TradePlugin.Client.Hooking
 
             // A nonzero dropped state means the list is open, and the window is treated as not
             // ready until it closes.
-            var isComboBoxGone = WinApi.SendMessage(children[1], CB_GETDROPPEDSTATE, IntPtr.Zero, null) != IntPtr.Zero;
-            return !isComboBoxGone;
+            var isDroppedDown = WinApi.SendMessage(children[1], CB_GETDROPPEDSTATE, IntPtr.Zero, null) != IntPtr.Zero;
+            return !isDroppedDown;
         }
 
         private static string GetSymbol(IList<IntPtr> children)

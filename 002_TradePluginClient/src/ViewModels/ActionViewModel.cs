@@ -117,21 +117,21 @@ namespace TradePlugin.Client.ViewModels
 
 			UpdateConfiguration();
 
-			_model.QuotesUpdated += _model_QuotesUpdated;
+			_model.QuotesUpdated += ModelOnQuotesUpdated;
 
 			symbolSpy.SymbolSelected += SymbolSpyOnSymbolSelected;
 			CanChangeSymbol = true;
 			Command = new DelegateCommand<object>(OnSubmit);
 		}
 
-		private void _model_QuotesUpdated(BoQuote obj)
+		private void ModelOnQuotesUpdated(BoQuote quote)
 		{
 			// Only quotes for the selected symbol update the price; with no symbol or no
 			// configuration the null chain compares null and ignores the quote unless its symbol
 			// is also null.
-			if (SelectedSymbol?.Configuration?.Name == obj?.Symbol)
+			if (SelectedSymbol?.Configuration?.Name == quote?.Symbol)
 			{
-				CurrentPrice = obj.Bid;
+				CurrentPrice = quote.Bid;
 			}
 		}
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Expression.Interactivity.Core;
 using Unity;
-using Microsoft.Practices.Unity.Utility;
 using TradePlugin.Client.Communication;
 using TradePlugin.Client.Data;
 using TradePlugin.Client.Extensions;
@@ -69,8 +68,7 @@ namespace TradePlugin.Client.ViewModels
         {
             get
             {
-                string name = ServerNames.ResourceManager.GetString(_serverName) ?? _serverName;
-                return String.Format("{0}", name);
+                return ServerNames.ResourceManager.GetString(_serverName) ?? _serverName;
             }
         }
 
@@ -91,7 +89,7 @@ namespace TradePlugin.Client.ViewModels
                 // returns false for an equal value.
                 if (SetProperty(ref _topmostType, value))
                 {
-                    this.IsTopmost = GetTopmostValue();
+                    IsTopmost = GetTopmostValue();
                 }
             }
         }
@@ -106,7 +104,7 @@ namespace TradePlugin.Client.ViewModels
         {
             _foregroundTracker = tracker;
             _updateService = updateService;
-            _updateService.VersionUpdated += _updateService_VersionUpdated;
+            _updateService.VersionUpdated += UpdateServiceOnVersionUpdated;
 
             // The tracker is subscribed before TopmostType is set so that Terminal mode reflects
             // foreground changes from the start.
@@ -134,7 +132,7 @@ namespace TradePlugin.Client.ViewModels
             }
         }
 
-        private void _updateService_VersionUpdated(Version obj)
+        private void UpdateServiceOnVersionUpdated(Version version)
         {
             OnPropertyChanged("Version");
         }

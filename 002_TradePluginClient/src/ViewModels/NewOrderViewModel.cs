@@ -22,10 +22,10 @@ namespace TradePlugin.Client.ViewModels
             // view model.
             Base.RequestSubmitted += model.SendRequest;
             model.Callback += ModelOnCallback;
-            model.MessageRequest += Model_MessageRequest;
+            model.MessageRequest += ModelOnMessageRequest;
         }
 
-        private void Model_MessageRequest(object sender, Data.MessageEventArgs e)
+        private void ModelOnMessageRequest(object sender, Data.MessageEventArgs e)
         {
             _dialogCoordinator.ShowDefaultMessageAsync(this, e.Title, e.Message);
         }

@@ -49,19 +49,19 @@ namespace TradePlugin.Client.ViewModels
         private readonly Task _isCancelledChecker;
         private Pair<Guid, ProgressDialogController> _dialogController;
         private Pair<Guid, Task> _dialogOpening;
-        private MetroWindow mainWindow;
+        private MetroWindow _mainWindow;
 
         private MetroWindow MainWindow
         {
-            get { return mainWindow ?? (mainWindow = (MetroWindow) Application.Current.MainWindow); }
+            get { return _mainWindow ?? (_mainWindow = (MetroWindow) Application.Current.MainWindow); }
         }
 
-        public ProgressViewModel(ISettingsModel settingsModel, IConfigurationClient configurationClient, IDialogCoordinator dialogCoordinator, IUnityContainer _container)
+        public ProgressViewModel(ISettingsModel settingsModel, IConfigurationClient configurationClient, IDialogCoordinator dialogCoordinator, IUnityContainer container)
         {
             _settingsModel = settingsModel;
             _configurationClient = configurationClient;
             _dialogCoordinator = dialogCoordinator;
-            this._container = _container;
+            _container = container;
 
             // LongRunning gives the polling loop its own thread, as it runs until Dispose.
             _isCancelledChecker = Task.Factory.StartNew(CheckCancelled, TaskCreationOptions.LongRunning);
@@ -93,7 +93,7 @@ namespace TradePlugin.Client.ViewModels
                 pair.Second.CloseAsync().Wait();
                 if (!callback.IsError)
                 {
-                    Extensions.GuiExtensions.ShowMessageAsync(Translations.TradeOpened, requestString + " (#" + callback.Ticket + ")", ConfirmDialogSettings);
+                    GuiExtensions.ShowMessageAsync(Translations.TradeOpened, requestString + " (#" + callback.Ticket + ")", ConfirmDialogSettings);
                 }
             }
             if (callback.IsError)
@@ -119,7 +119,7 @@ namespace TradePlugin.Client.ViewModels
                 }
                 else 
                 {
-                    Extensions.GuiExtensions.ShowMessageAsync(Translations.UnableOpen, sb.ToString(), ConfirmDialogSettings);
+                    GuiExtensions.ShowMessageAsync(Translations.UnableOpen, sb.ToString(), ConfirmDialogSettings);
                 }
 
                 // An invalid-request error restarts the configuration client.

@@ -33,13 +33,13 @@ namespace TradePlugin.Client.ViewModels
             UpdateNowCommand = new ActionCommand(OnUpdateNowClick);
             UpdateLaterCommand = new ActionCommand(OnUpdateLaterClick);
             CancelCommand = new ActionCommand(OnCancelClick);
-            _updateService.VersionUpdated += _updateService_VersionUpdated;
+            _updateService.VersionUpdated += UpdateServiceOnVersionUpdated;
         }
 
         /// <summary>
         /// Version details are re-read from the service after each version change.
         /// </summary>
-        private void _updateService_VersionUpdated(Version obj)
+        private void UpdateServiceOnVersionUpdated(Version version)
         {
             OnPropertyChanged("UpdateVersion");
             OnPropertyChanged("CurrentVersion");
