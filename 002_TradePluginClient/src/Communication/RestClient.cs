@@ -70,7 +70,7 @@ namespace TradePlugin.Client.Communication
         /// Exceptions are caught here because an exception escaping a timer callback would end the
         /// process.
         /// </summary>
-        void TimerOnElapsed(Object sender)
+        void TimerOnElapsed(object state)
         {
             // A tick that comes while the last fetch still runs is skipped.
             if (!Monitor.TryEnter(_fetchLock))
